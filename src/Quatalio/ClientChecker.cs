@@ -180,7 +180,7 @@ namespace Quatalio
                 // The same public key checks both the file list signature and the hash of the
                 // self-update below.
                 RSACryptoServiceProvider sp = new RSACryptoServiceProvider();
-                sp.FromXmlString("<RSAKeyValue><Modulus>94N8azDWyjvyCD0pjarOw+trcOwjOLomyCSYsiNhpyRWtrDBGtIU2iAre53kslOoD2YZPdaqWkoilxR7HLn3LpJG8R9rrb02S4skLogAYEyaORm7CYW21EtHiJ3u6BWIG/fjxSeXnVB0II/13WRU1lpBQWPRiIohIx5ZHNIx/eSJXylLGjwhZzl36eJXftdk8fnV3FJJ+yLBGR9t8M5ucKzsnXnp430huD3sJ90rdYp5F34IG6RSWlQ5uOcAXLvinVZhfb6+ctTdjquGVC+1A0au9b/bqIW7ExV7XKRgY8CHC2Fbhmev3BCcZ8321nFV91x7dW36l7Y1YJCWcHCimOOlqRUeBicalyZEFizof3Ue+2svZEXD5wJLQUscDJhYMLucxnFoKQBUpKAuVvQD8gQQMfbCMUWoTo2hoKhZ22acVXXGfIxmkqci5AE6xMoLbPMEqKKwPj9dkVOFWkkYkHiDY6C29Bipz/JBeM0NbkRrKEbu37qZ121gsrbpOsl2hT+GZE0HApIwaiK/9UzJZ7vfl2ZHeFl2jPR32acy8Puss8Fy4Gz+klCNi6C9Xp3B6ewZ1K+dU0VAa/Tdq38vurU1dmRslf+7X7L9e593ds5eBTdd2Sonv+TMq2ttnwpI6J2kDI83TSmg/hjhDspTalKq3+4wUriIozfG/Cu6Atf51ockkko0nWO6fnc=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>");
+                sp.FromXmlString(Program.RSAPubKey);
                 // Must be set before LoadXml: the signature covers the exact text, and dropping
                 // whitespace would make CheckSignature fail.
                 xmldoc.PreserveWhitespace = true;

@@ -8,7 +8,7 @@ namespace Quatalio
 		public const String Calririo="Calririo";
         public const String ImoGUID="{E3B5A4DD-3F17-4974-AEC6-25098B888669}";
         public const int ScrollStep=50;
-        public const String RSAPubKey =
+        public static String RSAPubKey =
                      "<RSAKeyValue><Modulus>94N8azDWyjvyCD0pjarOw+trcOwjOLomyCSYsiNhpyRWtrDBGtIU2iAre53k"+
                      "slOoD2YZPdaqWkoilxR7HLn3LpJG8R9rrb02S4skLogAYEyaORm7CYW21EtHiJ3u6BWIG/fjxSeXnVB0II/13WRU1lpBQWPRiIohIx"+
                      "5ZHNIx/eSJXylLGjwhZzl36eJXftdk8fnV3FJJ+yLBGR9t8M5ucKzsnXnp430huD3sJ90rdYp5F34IG6RSWlQ5uOcAXLvinVZhfb6+ctTdjquG"+
@@ -95,6 +95,8 @@ namespace Quatalio
 		{
 			appPath=Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Calririo );
 			userPath=Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),Calririo);
+			Directory.CreateDirectory(appPath);
+			Directory.CreateDirectory(userPath);
 		}		
 		public static void LoadConfig()
 		{			
@@ -111,6 +113,8 @@ namespace Quatalio
 						case "ClientPath": L2Path=node.InnerText;
 						break;
 						case "LogLevel":logLevel=Int32.Parse(node.InnerText);
+						break;
+						case "HTTPS": HTTPS=node.InnerText;
 						break;
 					}
 					
@@ -182,6 +186,7 @@ namespace Quatalio
 				XmlDocument globals=new XmlDocument();
 				XmlNode el=globals.AppendChild(globals.CreateNode(XmlNodeType.Element,"global",null));
 				el.AppendChild(globals.CreateNode(XmlNodeType.Element,"ClientPath",null)).InnerText=L2Path;
+				el.AppendChild(globals.CreateNode(XmlNodeType.Element,"HTTPS",null)).InnerText=HTTPS;
 				el.AppendChild(globals.CreateNode(XmlNodeType.Element,"LogLevel",null)).InnerText=logLevel.ToString();
 				globals.Save(Path.Combine(appPath,Settings));
 				
