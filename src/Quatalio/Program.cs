@@ -17,7 +17,23 @@ namespace Quatalio
                      "37qZ121gsrbpOsl2hT+GZE0HApIwaiK/9UzJZ7vfl2ZHeFl2jPR32acy8Puss8Fy4Gz+klCNi6C9Xp3B6ewZ1K+dU0VAa/Tdq38vurU1dmRslf+7X"+
                      "7L9e593ds5eBTdd2Sonv+TMq2ttnwpI6J2kDI83TSmg/hjhDspTalKq3+4wUriIozfG/Cu6Atf51ockkko0nWO6fnc=</Modulus><Exponent>AQAB"+
                      "</Exponent></RSAKeyValue>";	
-        public const String RSAPassKey = "RSA_PASSWORD_KEY_XML_PLACEHOLDER";
+        public const String RSAPassKey =
+                     "<RSAKeyValue><Modulus>4IM8jI36yHn1qgc38VXCkRNukeHMXfeWNSMAG8jINY/K9GofwirS6qcbh/VBoNNdrRVgnXbepd9Y4C78pr7h6GZm"+
+                     "I2hYC2kife8HA8xm0vO1p7tvqwK6PhPUL7UhJlLsZCvfMrcRtFHBja+R2mf7kXSPqwKkQItyTqPjf+71k/zQvMDDG+r6tSJ1MS0aNJVcTMpqUD"+
+                     "+8OSOLRSrMfjIUZTbMW5qQn/UxvlnWyCu9gA5+xiNqzUrV6jD+qwHgnBp5TSM0m6E+n8UXdu9daZwQx7zI3bHtRILu3AmGw4mqLQb8vWofHN+1"+
+                     "shgjKzVFTA9PeYkqVmW0R262XwV/gaUN6Q==</Modulus><Exponent>AQAB</Exponent><P>6ORe3czrkJe9dXVzF8Tr/0Vqpv9t8HTy0TVf"+
+                     "14yq/6COmYcmyXZHXLLYkxm3Dl8cN8/5NnHsJxeQopvLCSJSqzLEGz8GiqyotYo50Kos6wASPZkL0XiH6KSqC6wpmN1q9j5doj8BPHG7VyGzaQ"+
+                     "V83/ntZhhhElzyItn8Er1blrE=</P><Q>9soFtGKEM0ICAwnwmtW4InmQYJwG/vYezATPhdKq5hwKvSsIcNdUwqKYJFnbO4IIjDWXAa0iujuuC"+
+                     "Ub7UINAEMuArl4uGsqOgGMluzSt2pQFepl8SV7kVPLZ4I4o7kg+1tO3x9QqVfC3NM9S/E5e8SMEO7ZBwt65PDIb5n7hqLk=</Q><DP>C2oF7ED"+
+                     "62p9VPch/145jMqOoUn76WGqi6/X9uIbAar7nvkaNdBpD7Rsm2i7MdfvbWjDrOevjcxcIk6+nB8+S1akrS1qPa4SC0ELyCnQMt4fNXQ9/MMkDg"+
+                     "DdxzhimAUP41hDAbg9AdEHuuJqCPId0U1XgeLyBJXFAvMyKOjDlqEE=</DP><DQ>BuMqd5dMQzXzYmxTl66hPe0Ql3GjTFhIEb+Mnxp7BIMB1b"+
+                     "euu5920RvCjTkowidl36vbNAPF9VaXC9E8UEnpbs6PH86nEL5YbcLWmbvlojUBViOUcWPBkZFZfUfaYpQHlO1BssT8DXvzUPj8QuhZA/fLNXNn"+
+                     "sG2Q09o+Jxehapk=</DQ><InverseQ>JmLF2vKCLceOm11bOaFQ0Bov5LLEC+xH0roX7fIy0NwGOWeR5QjtB50ij1MxhtxgGeFX9s6JjaG+E9U"+
+                     "Qb63VKjodkAfUnFNj2+JA19mkoB1EiSUAzlNTciARk32fn2D5nx8SVv72OG9vq79Atj2jXoWGItmszb+u9uE09HttR4k=</InverseQ><D>UMk"+
+                     "oWnMkUEsCSOI8EQ0I6+cQHFIhlZZnaEtl2JmQ4SUSpIwjTVzXdDQZRfzMVrB3vrY4g7CoQQtzEYgWxXFeHJ/sFMWRGNoF3UbLQWSlgzbKoMZjU"+
+                     "iezGG9OJLSKbx3bjdfzgm45YqcgfHk2hF5yOU61+5UBwW/r+7whOoGjwFHFt6MYv58+iAbAYsDUFKKmrSx4mhF3TJdLDoyW2YXlDCtMkV/cOdl"+
+                     "vNGzeJzToU8BKwMy2qddNFZuwifhRghgp2F1UJqSxH9Sd2T/06HbRNo4ox05PN424z607hDBg3F99rarXUdyN8DTni7oeQVNWHr8wE5ndZIAvx"+
+                     "dlOPV8zAQ==</D></RSAKeyValue>";
         public static String appPath;
         public static String userPath;		
         public static Boolean GlobalsLoaded=false;
