@@ -35,7 +35,11 @@ namespace Quatalio.Tests
             Program.userPath = Directory.CreateDirectory(Path.Combine(Temp, "user")).FullName;
             Program.logLevel = 5;
             int port = FreePort();
-            _server = Process.Start(new ProcessStartInfo("python3", Path.Combine(Stubs, "server.py") + " " + port + " " + Root) { UseShellExecute = false });
+            _server = Process.Start(new ProcessStartInfo("python3", Path.Combine(Stubs, "server.py") + " " + port + " " + Root) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            _server.OutputDataReceived += (s, e) => { };
+            _server.ErrorDataReceived += (s, e) => { };
+            _server.BeginOutputReadLine();
+            _server.BeginErrorReadLine();
             Url = "http://127.0.0.1:" + port + "/";
             Program.HTTPS = Url;
             for (int i = 0; i < 100; i++)
