@@ -135,21 +135,17 @@ namespace Quatalio.Tests
             Assert.Equal("Das Passwort ist sehr kurz. Benutzen sie lieber ein längeres Passwort.", Get<Label>("labelNewStatus").Text);
             Assert.True(Get<Button>("buttonCreate").Enabled);
 
-            Type("textBoxOldPass", "x");
-            Type("textBoxOldName", "");
-            Assert.Equal("Der Benutzername ist leer.", Get<Label>("labelOldStatus").Text);
-            Assert.False(Get<Button>("buttonUseOld").Enabled);
-            Type("textBoxOldName", "alter");
-            Type("textBoxOldPass", "");
-            Assert.Equal("Das Passwort ist leer.", Get<Label>("labelOldStatus").Text);
-            Assert.False(Get<Button>("buttonUseOld").Enabled);
-            Type("textBoxOldPass", "x");
-            Type("textBoxOldName", "abcdefghijklm");
-            Assert.Equal("Der Benutzername länger als 12 Zeichen. Das kann zu Problemen führen.", Get<Label>("labelOldStatus").Text);
-            Assert.True(Get<Button>("buttonUseOld").Enabled);
-            Type("textBoxOldName", "ab-c");
-            Assert.Equal("Der Benutzername enthält Sondereichen. Das kann zu Problemen führen.", Get<Label>("labelOldStatus").Text);
-            Assert.True(Get<Button>("buttonUseOld").Enabled);
+            foreach (var rule in new[] {
+                new[] { "", "x", "Der Benutzername ist leer.", "" },
+                new[] { "alter", "", "Das Passwort ist leer.", "" },
+                new[] { "abcdefghijklm", "x", "Der Benutzername länger als 12 Zeichen. Das kann zu Problemen führen.", "warnt" },
+                new[] { "ab-c", "x", "Der Benutzername enthält Sondereichen. Das kann zu Problemen führen.", "warnt" } })
+            {
+                Type("textBoxOldName", rule[0]);
+                Type("textBoxOldPass", rule[1]);
+                Assert.Equal(rule[2], Get<Label>("labelOldStatus").Text);
+                Assert.Equal(rule[3] != "", Get<Button>("buttonUseOld").Enabled);
+            }
         }
     }
 }
