@@ -80,7 +80,9 @@ namespace Quatalio.Tests
             Program.UserName = Program.PassWord = null;
             Program.SavePassword = false;
             Program.LanguageSettings = new byte[9];
+            Program.HTTPS = "https://";
             Program.LoadConfig();
+            Assert.Equal(_fx.Url, Program.HTTPS);
             Assert.Equal("Neuling1", Program.UserName);
             Assert.Equal("geheim123", Program.PassWord);
             Assert.True(Program.SavePassword);
