@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
 using System.Text;
@@ -140,6 +142,19 @@ namespace Quatalio.Tests
             Assert.Equal(ClientChecker.Status.Error, Run(ClientChecker.Command.FullCheck));
             Assert.Equal("Einige Dateien (1) konnten nicht korregiert werden!", Program.checker.errorText);
 
+            File.WriteAllText(Client("/files.xml"), "<files>\n<clientversion>1</client");
+            Assert.Equal(ClientChecker.Status.Error, Run(ClientChecker.Command.FastCheck));
+            Assert.Equal("Die Dateiliste ist beschädigt!", Program.checker.errorText);
+            File.WriteAllText(Client("/files.xml"), "<files>\n<clientversion>1.</clientversion>\n</files>");
+            Assert.Equal(ClientChecker.Status.Error, Run(ClientChecker.Command.FastCheck));
+            Assert.Equal("Die Dateiliste enthält keine Clientversion!", Program.checker.errorText);
+
+            // the self-update cannot be loaded
+            File.Delete(Client("/files.xml"));
+            Serve(1, List(1, true, file, "<ValvoTor Version=\"0.0.0.0\" Hash=\"AA==\" />"));
+            Assert.Equal(ClientChecker.Status.Error, Run(ClientChecker.Command.FastCheck));
+            Assert.Equal("Fehler beim herunterladen des Valvotor-Updates!", Program.checker.errorText);
+
             File.Delete(Client("/files.xml"));
             Serve(1, List(1, true, file));
             Assert.Equal(ClientChecker.Status.Ready, Run(ClientChecker.Command.FullCheck));
@@ -148,6 +163,31 @@ namespace Quatalio.Tests
             Assert.Equal(ClientChecker.Status.Ready, Run(ClientChecker.Command.Update));
             Assert.Equal("Daten Version 2!", File.ReadAllText(Client("/data.txt")));
             Assert.Contains("<clientversion>2</clientversion>", File.ReadAllText(Client("/files.xml")));
+        }
+
+        [Fact]
+        public void TerminateWhileAPassWaitsForTheServerEndsTheThread()
+        {
+            Program.L2Path = Directory.CreateDirectory(Path.Combine(_fx.Temp, "terminate")).FullName;
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Program.HTTPS = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+            Thread thread = (Thread)ServerFixture.Field(Program.checker, "_thread");
+            try
+            {
+                Program.checker.setCommand(ClientChecker.Command.FastCheck);
+                // the window is closed while the server has not answered yet; then the connection breaks
+                using (TcpClient client = listener.AcceptTcpClient())
+                    Program.checker.setCommand(ClientChecker.Command.Terminate);
+                Assert.True(thread.Join(5000));
+            }
+            finally
+            {
+                listener.Stop();
+                Program.HTTPS = _fx.Url;
+                Program.checker.setCommand(ClientChecker.Command.Terminate);
+                Program.checker = new ClientChecker();
+            }
         }
     }
 }

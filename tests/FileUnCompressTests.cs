@@ -61,6 +61,8 @@ namespace Quatalio.Tests
             ClientFile cut = Unpack(root, packed.Take(packed.Length / 2).ToArray());
             Assert.Equal(ClientFile.clientFileStatus.error, cut.getStatus());
             Assert.NotNull(cut.errorMsg);
+            // the failed file is not left open: the next download unpacks to the same place
+            Assert.Equal(ClientFile.clientFileStatus.unpacked, Unpack(root, packed).getStatus());
         }
     }
 }

@@ -88,6 +88,14 @@ namespace Quatalio.Tests
             Assert.True(Program.SavePassword);
             Assert.Equal(new byte[] { 1, 0, 1, 1, 0, 1, 0, 0, 1 }, Program.LanguageSettings);
 
+            // the global settings cannot be written: the user's are saved all the same
+            String appPath = Program.appPath;
+            Program.appPath = Path.Combine(_fx.Temp, "missing");
+            Program.NextFrame = 1;
+            try { CreateAccount("Neuling2", "geheim456"); }
+            finally { Program.appPath = appPath; }
+            Assert.Contains("<username>Neuling2</username>", File.ReadAllText(Path.Combine(Program.userPath, Program.Settings)));
+
             Program.NextFrame = 1;
             Assert.Equal("Fehler: Der Accountname ist schon vergeben.", CreateAccount("neuling1", "anders"));
         }

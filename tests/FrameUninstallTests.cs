@@ -18,7 +18,7 @@ namespace Quatalio.Tests
         public FrameUninstallTests(ServerFixture fx) { _fx = fx; }
 
         /// <summary>Lays out an installation, clicks "Deinstallieren" and returns the message shown.</summary>
-        private String Uninstall(String name, String besideProgram)
+        private String Uninstall(String name, String besideProgram, bool registered)
         {
             Program.appPath = Directory.CreateDirectory(Path.Combine(_fx.Temp, name, "app")).FullName;
             Program.userPath = Directory.CreateDirectory(Path.Combine(_fx.Temp, name, "user")).FullName;
@@ -28,7 +28,8 @@ namespace Quatalio.Tests
             if (besideProgram != null) Directory.CreateDirectory(Path.Combine(Program.appPath, besideProgram));
             File.WriteAllText(Path.Combine(Program.userPath, Program.Settings), "<global />");
             File.WriteAllText(Path.Combine(Program.userPath, "testsettings.xml"), "<global />");
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(UninstallKey)) key.SetValue("DisplayName", "Calririo");
+            if (registered)
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(UninstallKey)) key.SetValue("DisplayName", "Calririo");
 
             String message = null;
             Timer closer = new Timer();
@@ -67,10 +68,10 @@ namespace Quatalio.Tests
             Program.ActionUninstall = true;
             try
             {
-                Assert.Equal("Der Calririo Lineage II Client wurde vollständig deinstalliert.", Uninstall("only", null));
+                Assert.Equal("Der Calririo Lineage II Client wurde vollständig deinstalliert.", Uninstall("only", null, true));
                 ServerFixture.Pump(() => !Directory.Exists(Program.appPath));
 
-                Assert.Equal("Der Calririo Lineage II Client wurde deinstalliert, einige Dateien konnten jedoch nicht entfernt werden.", Uninstall("more", "Screenshots"));
+                Assert.Equal("Der Calririo Lineage II Client wurde deinstalliert, einige Dateien konnten jedoch nicht entfernt werden.", Uninstall("more", "Screenshots", false));
                 ServerFixture.Pump(() => !File.Exists(Path.Combine(Program.appPath, Path.GetFileName(Application.ExecutablePath))));
                 Assert.True(Directory.Exists(Path.Combine(Program.appPath, "Screenshots")));
             }

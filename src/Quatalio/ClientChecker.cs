@@ -28,6 +28,8 @@ namespace Quatalio
         private Thread _thread;
 
         private Command _command;
+        // set by setCommand(Terminate); the worker's own writes of Pause cannot clear it
+        private volatile bool _terminate;
         private Status _status;
 
         private FileChecker checker;
@@ -48,13 +50,15 @@ namespace Quatalio
         }
 
         /// <summary>
-        /// Only stores the command; the worker thread picks it up at its next check, which can be
-        /// up to 100 ms later while paused, or after the current pass when busy.
+        /// Only stores the command (a Terminate also in _terminate); the worker thread picks it up
+        /// at its next check, which can be up to 100 ms later while paused, or after the current
+        /// pass when busy.
         /// </summary>
         public void setCommand(Command cmd)
         {
             Program.LOGDEBUG("Checker: setCommand(" + cmd + ")");
             _command = cmd;
+            if (cmd == Command.Terminate) _terminate = true;
         }
 
 
@@ -76,7 +80,7 @@ namespace Quatalio
         private void run()
         {
             Program.LOGDEBUG("Checker: start");
-            while (_command != Command.Terminate)
+            while (_command != Command.Terminate && !_terminate)
             {
                 if (_command == Command.Pause)
                 {
@@ -184,9 +188,23 @@ namespace Quatalio
                 // Must be set before LoadXml: the signature covers the exact text, and dropping
                 // whitespace would make CheckSignature fail.
                 xmldoc.PreserveWhitespace = true;
-                xmldoc.LoadXml(files);
+                try
+                {
+                    xmldoc.LoadXml(files);
+                }
+                catch (Exception e)
+                {
+                    Program.LOGERROR("Checker: Die Dateiliste ist beschädigt! (" + e.Message + ")");
+                    errorText = "Die Dateiliste ist beschädigt!";
+                    _command = Command.Pause;
+                    _status = Status.Error;
+                    continue;
+                }
                 XmlNodeList nosignversion = xmldoc.GetElementsByTagName("clientversion");
-                if (nosignversion.Count == 0)
+                // This version is read before the signature is checked; it only decides whether to
+                // request an update, and a mismatch never reaches the signature test.
+                int localversion;
+                if (nosignversion.Count == 0 || !int.TryParse(nosignversion[0].InnerText, out localversion))
                 {
                     Program.LOGERROR("Checker: Die Dateiliste enthält keine Clientversion!");
                     errorText = "Die Dateiliste enthält keine Clientversion!";
@@ -194,9 +212,6 @@ namespace Quatalio
                     _status = Status.Error;
                     continue;
                 }
-                // This version is read before the signature is checked; it only decides whether to
-                // request an update, and a mismatch never reaches the signature test.
-                int localversion = int.Parse(nosignversion[0].InnerText);
                 // _oldVersion keeps the first list version seen and is reset only after a full
                 // check, so later passes can tell which files were newer than that.
                 if (_oldVersion == 0)
@@ -276,7 +291,19 @@ namespace Quatalio
                     {
                         Program.LOGDEBUG("Checker: Valvotor ist nicht aktuell (neu:" + servervalvotorversion + ", dieses:" + currentvalvotorversion + ")");
                         byte[] Hash = Convert.FromBase64String(sig[0].Attributes.GetNamedItem("Hash").InnerText);
-                        byte[] newvalvotor = web.DownloadData(Program.HTTPS+"gameserver.example/imocon4/valvotor.exe");
+                        byte[] newvalvotor;
+                        try
+                        {
+                            newvalvotor = web.DownloadData(Program.HTTPS+"gameserver.example/imocon4/valvotor.exe");
+                        }
+                        catch (Exception e)
+                        {
+                            _status = Status.Error;
+                            _command = Command.Pause;
+                            errorText = "Fehler beim herunterladen des Valvotor-Updates!";
+                            Program.LOGERROR("Checker: Fehler beim herunterladen des Valvotor-Updates! (" + e.Message + ")");
+                            continue;
+                        }
                         // The download is accepted only if the SHA-256 signature from the signed
                         // list matches; otherwise the running program stays unchanged.
                         if (sp.VerifyData(newvalvotor, CryptoConfig.MapNameToOID("SHA256"), Hash))

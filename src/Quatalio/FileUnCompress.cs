@@ -9,12 +9,13 @@ namespace Quatalio
 		protected override void run()
 		{
 			_file.setStatus(ClientFile.clientFileStatus.error);
+			FileStream output=null;
 			try
 			{
 				String filename=(_root+_file.getFilename()).Replace('/',Path.DirectorySeparatorChar);
 				if (!Directory.Exists(Path.GetDirectoryName(filename)))
 					Directory.CreateDirectory(Path.GetDirectoryName(filename));
-				FileStream output=new FileStream(filename,FileMode.Create,FileAccess.Write);
+				output=new FileStream(filename,FileMode.Create,FileAccess.Write);
 				_file.data.Position=0;
 				if (!_file.isPacked()) _file.data.CopyTo(output);
 				else
@@ -44,7 +45,7 @@ namespace Quatalio
 				_file.data=null;
 				_file.setStatus(ClientFile.clientFileStatus.unpacked);
 				unpackedCount++;
-			}catch (Exception e){ _file.errorMsg=e.Message; }
+			}catch (Exception e){ _file.errorMsg=e.Message; if (output!=null) output.Close(); }
 		}
 		
 		public int getPercent()

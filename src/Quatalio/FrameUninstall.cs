@@ -27,12 +27,12 @@ namespace Quatalio
             string cmdfile = null;
             Program.LOGDEBUG("Uninstall: Starte deinstallation");
             // The registry key is opened writable so that the subkey can be deleted. If the
-            // Uninstall key is missing, this step is skipped.
+            // Uninstall key or the subkey is missing, this step is skipped.
             using (Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall", true))
             {
                 if (rk != null)
                 {
-                    rk.DeleteSubKeyTree("{E3B5A4DD-3F17-4974-AEC6-25098B888669}");
+                    rk.DeleteSubKeyTree("{E3B5A4DD-3F17-4974-AEC6-25098B888669}", false);
                 }
             }
 

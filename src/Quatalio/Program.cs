@@ -205,11 +205,13 @@ namespace Quatalio
 				el.AppendChild(globals.CreateNode(XmlNodeType.Element,"HTTPS",null)).InnerText=HTTPS;
 				el.AppendChild(globals.CreateNode(XmlNodeType.Element,"LogLevel",null)).InnerText=logLevel.ToString();
 				globals.Save(Path.Combine(appPath,Settings));
-				
+			}catch (Exception e) {LOGDEBUG("Exception beim speichern der globalen config:"+e.Message);}
+			try
+			{
 				// und nun die sachen vom user path
 				LOGDEBUG("Speichere die user config in "+Path.Combine(userPath,Settings));
 				XmlDocument user=new XmlDocument();
-				el=user.AppendChild(user.CreateNode(XmlNodeType.Element,"global",null));
+				XmlNode el=user.AppendChild(user.CreateNode(XmlNodeType.Element,"global",null));
 				el.AppendChild(user.CreateNode(XmlNodeType.Element,"username",null)).InnerText=UserName;
 				if (SavePassword)
 				{
