@@ -4,7 +4,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Net;
 using System.Collections.Specialized;
-using System.Security.Cryptography;
 using System.Net.Sockets;
 
 namespace Quatalio
@@ -328,8 +327,6 @@ namespace Quatalio
         {
             Program.LOGDEBUG("Starte Frame Register.");
             InitializeComponent();
-            // The provider created here is never used afterwards.
-            AesCryptoServiceProvider RijndaelObj = new AesCryptoServiceProvider();
             BackColor = Program.generalBackColor;
             ForeColor = Program.generalTextColor;
 
@@ -414,14 +411,14 @@ namespace Quatalio
         private void textBoxCreateUserName_TextChanged(object sender, EventArgs e)
         {
             timer1.Stop();
-            int temp = preCreateCheck();
+            int level = preCreateCheck();
             labelNewStatus.Visible = false;
             labelOldStatus.Visible = false;
             // Level 1 is a warning: the button stays enabled and the text is orange. Level 2
             // disables the button.
-            labelNewStatus.ForeColor = temp == 1 ? System.Drawing.Color.Orange : System.Drawing.Color.Red;
-            buttonCreate.Enabled = temp <= 1;
-            if (temp > 0) timer1.Start();
+            labelNewStatus.ForeColor = level == 1 ? System.Drawing.Color.Orange : System.Drawing.Color.Red;
+            buttonCreate.Enabled = level <= 1;
+            if (level > 0) timer1.Start();
         }
 
         /// <summary>
@@ -582,12 +579,12 @@ namespace Quatalio
         private void textBoxOldName_TextChanged(object sender, EventArgs e)
         {
             timer2.Stop();
-            int temp = preUseOldCheck();
+            int level = preUseOldCheck();
             labelNewStatus.Visible = false;
             labelOldStatus.Visible = false;
-            labelOldStatus.ForeColor = temp == 1 ? System.Drawing.Color.Orange : System.Drawing.Color.Red;
-            buttonUseOld.Enabled = temp <= 1;
-            if (temp > 0) timer2.Start();
+            labelOldStatus.ForeColor = level == 1 ? System.Drawing.Color.Orange : System.Drawing.Color.Red;
+            buttonUseOld.Enabled = level <= 1;
+            if (level > 0) timer2.Start();
         }
 
         private void timer2_Tick(object sender, EventArgs e)
