@@ -240,7 +240,7 @@ namespace Quatalio
                     _status = Status.Error;
                     continue;
                 }
-                signed.LoadXml((System.Xml.XmlElement)sig[0]);
+                signed.LoadXml((XmlElement)sig[0]);
                 if (!signed.CheckSignature(sp))
                 {
                     Program.LOGERROR("Checker: Die Dateiliste entspricht nicht der Signatur!");
@@ -346,8 +346,8 @@ namespace Quatalio
                 }
                 _status = Status.FastCheck;
 
-                int swiftok = 0;
-                int swiftbad = 0;
+                int fastok = 0;
+                int fastbad = 0;
                 Program.LOGDEBUG("Checker: Starte Schnellcheck.");
                 foreach (ClientFile file in allFiles)
                 {
@@ -376,7 +376,7 @@ namespace Quatalio
                         if (new FileInfo(Program.L2Path + file.getFilename()).Length == file.getULength() || file.getAction()=="template")
                         {
                             file.setStatus(ClientFile.clientFileStatus.fastgood);
-                            swiftok++;
+                            fastok++;
                             String action = file.getAction();
                             // Action format is Lang:<index>:<name>; the file is copied to its
                             // target only when the name matches the language set for that index.
@@ -384,7 +384,7 @@ namespace Quatalio
                             {                                
                                 String[] arr=action.Split(':');
                                 int lang = Int32.Parse(arr[1]);
-                                if(arr[2]==Program.Languages[(int)Program.LanguageSettings[lang]])
+                                if(arr[2]==Program.Languages[Program.LanguageSettings[lang]])
                                 {
                                     String newfile = (Program.L2Path + file.getTarget()).Replace('/', Path.DirectorySeparatorChar);
                                     // The copy runs only when the target is missing or its size
@@ -404,22 +404,22 @@ namespace Quatalio
                         {
                             Program.LOGDEBUG("Checker: Datei hat die falsche Größe: " + file.getFilename());
                             file.setStatus(ClientFile.clientFileStatus.bad);
-                            swiftbad++;
+                            fastbad++;
                         }
                     }
                     else
                     {
                         Program.LOGDEBUG("Checker: Datei fehlt: " + file.getFilename());
                         file.setStatus(ClientFile.clientFileStatus.bad);
-                        swiftbad++;
+                        fastbad++;
                     }
                 }
-                Program.LOGDEBUG("Checker: Schnellcheck beendet. (" + swiftok + " gut, " + swiftbad + " schlecht)");
+                Program.LOGDEBUG("Checker: Schnellcheck beendet. (" + fastok + " gut, " + fastbad + " schlecht)");
 
                 // hier: entscheiden was gemacht werden muss
                 if (_command == Command.FastCheck)
                 {
-                    if (swiftbad > 0)
+                    if (fastbad > 0)
                         _status = Status.RequestFix;
                     else
                         _status = Status.Ready;
@@ -429,7 +429,7 @@ namespace Quatalio
 
                 // A full check runs on explicit request, on Update, or whenever the fast check
                 // found a bad file.
-                if (swiftbad > 0 || _command == Command.FullCheck || _command == Command.Update)
+                if (fastbad > 0 || _command == Command.FullCheck || _command == Command.Update)
                 {
                     Program.LOGDEBUG("Checker: Starte Fullcheck.");
                     _status = Status.FullCheck;
