@@ -64,7 +64,7 @@ namespace Quatalio.Tests
             int logLevel = Program.logLevel;
             Environment.SetEnvironmentVariable("PATH", _fx.Stubs + Path.PathSeparator + path);
             Program.logLevel = 1;
-            Program.ConfiChanged = false;
+            Program.ConfigChanged = false;
             Program.ActionUninstall = true;
             try
             {

@@ -387,7 +387,7 @@ namespace Quatalio
             {
                 // The config-changed flag is computed before the Program fields are overwritten,
                 // so it compares old values with new ones.
-                Program.ConfiChanged = Program.UserName != textBoxNewName.Text || Program.PassWord != textBoxNewPass1.Text || Program.SavePassword != checkBoxNewPassSave.Checked;
+                Program.ConfigChanged = Program.UserName != textBoxNewName.Text || Program.PassWord != textBoxNewPass1.Text || Program.SavePassword != checkBoxNewPassSave.Checked;
                 Program.UserName = textBoxNewName.Text;
                 Program.PassWord = textBoxNewPass1.Text;
                 Program.SavePassword = checkBoxNewPassSave.Checked;
@@ -556,7 +556,7 @@ namespace Quatalio
             }
             if (response.Contains("ok"))
             {
-                Program.ConfiChanged = Program.UserName != textBoxOldName.Text || Program.PassWord != textBoxOldPass.Text || Program.SavePassword != checkBoxOldPassSave.Checked;
+                Program.ConfigChanged = Program.UserName != textBoxOldName.Text || Program.PassWord != textBoxOldPass.Text || Program.SavePassword != checkBoxOldPassSave.Checked;
                 Program.UserName = textBoxOldName.Text;
                 Program.PassWord = textBoxOldPass.Text;
                 Program.SavePassword = checkBoxOldPassSave.Checked;

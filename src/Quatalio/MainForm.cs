@@ -280,7 +280,7 @@ namespace Quatalio
             if (dialog.ShowDialog(this) == DialogResult.OK)
             {
                 Program.L2Path = dialog.SelectedPath;
-                Program.ConfiChanged = true;
+                Program.ConfigChanged = true;
                 Program.checker.setCommand(ClientChecker.Command.FastCheck);
             }
         }

@@ -59,7 +59,7 @@ namespace Quatalio
         public static String HTTPS="https://";
         public static int NextFrame=0;
         public static Boolean autoTab=true;
-        public static Boolean ConfiChanged=false;
+        public static Boolean ConfigChanged=false;
         public static String[] Languages = {"en", "de"};
         public static Boolean ActionUninstall=false;
         public static Boolean ClientStarted=false;
@@ -190,11 +190,11 @@ namespace Quatalio
 				}
 				UserLoaded=true;
 			}catch (Exception e) { LOGDEBUG("Exception beim laden der user config:"+e.Message);}
-			ConfiChanged=false;
+			ConfigChanged=false;
 		}
 		public static void SaveConfig()
 		{
-			if (!ConfiChanged) return;
+			if (!ConfigChanged) return;
 			try
 			{
 				// wir versuchen die allgemeinen Dinge in den App Path zu speichern
@@ -237,7 +237,7 @@ namespace Quatalio
 			}catch (Exception e) {LOGDEBUG("Exception beim speichern der user config:"+e.Message);}
 			GlobalsLoaded=true;
 			UserLoaded=true;
-			ConfiChanged=false;
+			ConfigChanged=false;
 		}		
 		//logging
 		public static void LOG(String msg)
