@@ -32,7 +32,7 @@ namespace Quatalio
             {
                 if (rk != null)
                 {
-                    rk.DeleteSubKeyTree("{E3B5A4DD-3F17-4974-AEC6-25098B888669}", false);
+                    rk.DeleteSubKeyTree(Program.ImoGUID, false);
                 }
             }
 
@@ -75,12 +75,12 @@ namespace Quatalio
 
             // The running executable cannot delete itself. cmd waits through the ping, by which
             // time Application.Exit has ended this process, and then runs the delete command.
-            ProcessStartInfo dostemp = new ProcessStartInfo();
-            dostemp.Arguments = "/C ping localhost & " + cmdfile;
-            dostemp.WindowStyle = ProcessWindowStyle.Hidden;
-            dostemp.CreateNoWindow = true;
-            dostemp.FileName = "cmd.exe";
-            Process.Start(dostemp);
+            ProcessStartInfo info = new ProcessStartInfo();
+            info.Arguments = "/C ping localhost & " + cmdfile;
+            info.WindowStyle = ProcessWindowStyle.Hidden;
+            info.CreateNoWindow = true;
+            info.FileName = "cmd.exe";
+            Process.Start(info);
             Application.Exit();
         }
 
