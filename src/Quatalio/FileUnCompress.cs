@@ -34,7 +34,7 @@ namespace Quatalio
 						v=_file.data.ReadByte();
 						if(v<0)
 							throw (new Exception("Can't Read 1"));
-						outSize |= ((long)(byte)v) << (8 * i);
+						outSize |= ((long)v) << (8 * i);
 					}
 					long compressedSize=_file.data.Length-_file.data.Position;
 					decoder.Code(_file.data,output,compressedSize,outSize,null);
@@ -55,14 +55,14 @@ namespace Quatalio
 		}
 		public long getQueueSize()
 		{
-			long _size=0;lock (_inList)
+			long size=0;lock (_inList)
 			{
 				foreach (ClientFile CF in _inList)
 				{
-					_size+=CF.getPLength();
+					size+=CF.getPLength();
 				}
 			}
-			return _size;
+			return size;
 		}
 	}
 }
